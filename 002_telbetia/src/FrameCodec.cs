@@ -37,6 +37,7 @@ namespace telbetia
 		#region private fields
 		ReceiveState state;
 		byte[] frame;
+		private byte[] pendingHeader;
 		private int received;
 		private Action<byte[]> frameHandler;
 		#endregion private fields
@@ -52,12 +53,24 @@ namespace telbetia
 
 		public void Feed(byte[] data, int count)
 		{
+			if (pendingHeader != null)
+			{
+				// A header split over two feeds: its first bytes go in front of this feed.
+				data = ByteArrayHelper.Concat(pendingHeader, ByteArrayHelper.Slice(data, 0, count));
+				count = data.Length;
+				pendingHeader = null;
+			}
 			int offset = 0;
 			while (offset < count)
 			{
 				switch (state)
 				{
 					case ReceiveState.Header:
+						if (count - offset < 4)
+						{
+							pendingHeader = ByteArrayHelper.Slice(data, offset, count - offset);
+							return;
+						}
 						int length = ReadLength(data, offset); // payload length
 						frame = new byte[length + 4];
 						if (length + 4 <= count - offset)

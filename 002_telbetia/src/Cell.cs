@@ -1,0 +1,6 @@
+namespace telbetia
+{
+	internal sealed class Cell
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace Zenvatix.Licensing
+{
+	internal sealed class LicenceManifest
+	{
+	}
+}

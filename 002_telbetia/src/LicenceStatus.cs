@@ -1,0 +1,11 @@
+namespace telbetia
+{
+	internal enum LicenceStatus
+	{
+		Trial,
+		Licensed,
+		LicenceExpired,
+		LicenceRevoked,
+		Free
+	}
+}

@@ -1,0 +1,7 @@
+namespace telbetia
+{
+	internal enum PacketKind
+	{
+		None = 0
+	}
+}
