@@ -75,14 +75,10 @@ namespace telbetia
 			byte[] boxKey = m2[Tlv8.PublicKey];
 			var secret = new byte[32];
 			X25519.CalculateAgreement(privateKey, 0, boxKey, 0, secret, 0);
-			byte[] key = CompanionConnection.DeriveKey(secret, "Pair-Verify-Encrypt-Salt", "Pair-Verify-Encrypt-Info");
+			byte[] key = CompanionConnection.PairVerifyKey(secret);
 			AeadCipher.Open(key, null, m2[Tlv8.EncryptedData], CompanionConnection.Nonce("PV-Msg02"));
 
-			byte[] id = Encoding.UTF8.GetBytes(clientId);
-			byte[] signingKey = ByteArrayHelper.Concat(seed, CurveKeys.ComputePublicKey(seed));
-			byte[] signature = CurveKeys.ComputeSharedSecret(ByteArrayHelper.Concat(ByteArrayHelper.Concat(publicKey, id), boxKey), signingKey);
-			byte[] inner = Tlv8.Encode((Tlv8.Identifier, id), (Tlv8.Signature, signature));
-			byte[] encrypted = AeadCipher.Seal(key, null, inner, CompanionConnection.Nonce("PV-Msg03"));
+			byte[] encrypted = CompanionConnection.SealIdentity(key, "PV-Msg03", seed, Encoding.UTF8.GetBytes(clientId), publicKey, boxKey);
 			connection.SendPairVerify(FrameCodec.FrameType.PV_Next, Tlv8.Encode((Tlv8.SeqNo, new byte[] { 3 }), (Tlv8.EncryptedData, encrypted)), false);
 
 			NextPairVerify();

@@ -51,6 +51,22 @@ namespace telbetia
 			return HKDF.DeriveKey(HashAlgorithmName.SHA512, secret, 32, Encoding.ASCII.GetBytes(salt), Encoding.ASCII.GetBytes(info));
 		}
 
+		public static byte[] PairVerifyKey(byte[] secret)
+		{
+			return DeriveKey(secret, "Pair-Verify-Encrypt-Salt", "Pair-Verify-Encrypt-Info");
+		}
+
+		/// <summary>
+		/// The sealed part of M2 (box) and M3 (client): this end's identifier and its Ed25519 signature,
+		/// under the key of its seed, over its own X25519 key, its identifier and the peer's X25519 key.
+		/// </summary>
+		public static byte[] SealIdentity(byte[] key, string label, byte[] seed, byte[] id, byte[] ownKey, byte[] peerKey)
+		{
+			byte[] signingKey = ByteArrayHelper.Concat(seed, CurveKeys.ComputePublicKey(seed));
+			byte[] signature = CurveKeys.ComputeSharedSecret(ByteArrayHelper.Concat(ByteArrayHelper.Concat(ownKey, id), peerKey), signingKey);
+			return AeadCipher.Seal(key, null, Tlv8.Encode((Tlv8.Identifier, id), (Tlv8.Signature, signature)), Nonce(label));
+		}
+
 		// Four zero bytes, then the label ("PV-Msg02") or the counter, little-endian.
 		public static byte[] Nonce(string label)
 		{

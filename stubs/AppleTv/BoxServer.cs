@@ -199,17 +199,15 @@ namespace AppleTv
 					X25519.GeneratePublicKey(privateKey, 0, publicKey, 0);
 					secret = new byte[32];
 					X25519.CalculateAgreement(privateKey, 0, clientKey, 0, secret, 0);
-					key = CompanionConnection.DeriveKey(secret, "Pair-Verify-Encrypt-Salt", "Pair-Verify-Encrypt-Info");
-					byte[] seed = Convert.FromHexString(box.settings.Seed);
-					byte[] signature = CurveKeys.ComputeSharedSecret(Concat(publicKey, id, clientKey), ByteArrayHelper.Concat(seed, CurveKeys.ComputePublicKey(seed)));
-					byte[] encrypted = AeadCipher.Seal(key, null, Tlv8.Encode((Tlv8.Identifier, id), (Tlv8.Signature, signature)), CompanionConnection.Nonce("PV-Msg02"));
+					key = CompanionConnection.PairVerifyKey(secret);
+					byte[] encrypted = CompanionConnection.SealIdentity(key, "PV-Msg02", Convert.FromHexString(box.settings.Seed), id, publicKey, clientKey);
 					connection.SendPairVerify(FrameCodec.FrameType.PV_Next, Tlv8.Encode((Tlv8.SeqNo, new byte[] { 2 }), (Tlv8.PublicKey, publicKey), (Tlv8.EncryptedData, encrypted)), false);
 					return;
 				}
 
 				Dictionary<byte, byte[]> inner = Tlv8.Decode(AeadCipher.Open(key, null, tlv[Tlv8.EncryptedData], CompanionConnection.Nonce("PV-Msg03")));
 				byte[] clientId = inner[Tlv8.Identifier];
-				byte[] signed = Concat(clientKey, clientId, publicKey);
+				byte[] signed = ByteArrayHelper.Concat(ByteArrayHelper.Concat(clientKey, clientId), publicKey);
 				bool paired = Encoding.UTF8.GetString(clientId) == box.settings.ClientId
 					&& Ed25519.Verify(inner[Tlv8.Signature], 0, Convert.FromHexString(box.settings.ClientPublicKey), 0, signed, 0, signed.Length);
 				if (!paired)
@@ -244,11 +242,6 @@ namespace AppleTv
 				else
 					response["_c"] = answer;
 				connection.Send(response);
-			}
-
-			private static byte[] Concat(byte[] first, byte[] second, byte[] third)
-			{
-				return ByteArrayHelper.Concat(ByteArrayHelper.Concat(first, second), third);
 			}
 		}
 	}
