@@ -94,6 +94,13 @@ namespace CompanionLink.Tests
 
 			sealedText[sealedText.Length - 1] ^= 1;
 			Assert.Throws<ArgumentException>(() => AeadCipher.Open(key, aad, sealedText, nonce));
+
+			// Empty text and empty additional data add no padding block.
+			byte[] tag = new byte[16];
+			using (var standard = new System.Security.Cryptography.ChaCha20Poly1305(key))
+				standard.Encrypt(nonce, new byte[0], new byte[0], tag, new byte[0]);
+			Assert.Equal(tag, AeadCipher.Seal(key, new byte[0], new byte[0], nonce));
+			Assert.Empty(AeadCipher.Open(key, new byte[0], tag, nonce));
 		}
 
 		[Fact]

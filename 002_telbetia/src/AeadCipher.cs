@@ -108,7 +108,7 @@ namespace telbetia
             byte[] output = null;
             if (input.Length == 0)
             {
-                output = new byte[16];
+                output = new byte[0];
                 input.CopyTo(output, 0);
                 return output;
             }

@@ -184,11 +184,12 @@ namespace telbetia
 					if (size != 3)
 						throw new NotImplementedException("BPlist real size not supported");
 					CheckRange(data, offset + 1, 8);
+					byte[] realBytes = ByteArrayHelper.Slice(data, (int)offset + 1, 8);
 					if (BitConverter.IsLittleEndian)
 					{
-						Array.Reverse(data, (int)offset + 1, 8);
+						Array.Reverse(realBytes);
 					}
-					node = new PlistValue<double>(BitConverter.ToDouble(data, (int)offset + 1));
+					node = new PlistValue<double>(BitConverter.ToDouble(realBytes, 0));
 					break;
 				case MarkerType.Array:
 					long arrayStart = offset + 1;
@@ -217,11 +218,12 @@ namespace telbetia
 					if (size == 3)
 					{
 						CheckRange(data, offset + 1, 8);
+						byte[] dateBytes = ByteArrayHelper.Slice(data, (int)offset + 1, 8);
 						if (BitConverter.IsLittleEndian)
 						{
-							Array.Reverse(data, (int)offset + 1, 8);
+							Array.Reverse(dateBytes);
 						}
-						var date = BinaryPlist.ReferenceDate.AddSeconds(BitConverter.ToDouble(data, (int)offset + 1));
+						var date = BinaryPlist.ReferenceDate.AddSeconds(BitConverter.ToDouble(dateBytes, 0));
 						node = new PlistValue<DateTime>(date);
 					}
 					break;
