@@ -48,13 +48,13 @@ namespace CompanionLink.Tests
 			top["count"] = new PlistValue<int>(70000);
 
 			PropertyList read = BinaryPlist.ReadPlist(archive.Write("NSKeyedArchiver", top));
-			Assert.Equal("NSKeyedArchiver", ((PlistValue<string>)read["$archiver"]).R());
-			Assert.Equal(100000, ((PlistValue<int>)read["$version"]).R());
-			Assert.Equal(uuid, ((PlistData)KeyedArchive.Follow(read, "sessionUUID")).f());
-			Assert.Equal("Grüße, a longer text", ((PlistValue<string>)KeyedArchive.Follow(read, "documentState", "contextBeforeInput")).R());
-			Assert.Equal(70000, ((PlistValue<int>)KeyedArchive.Follow(read, "count")).R());
+			Assert.Equal("NSKeyedArchiver", ((PlistValue<string>)read["$archiver"]).GetValue());
+			Assert.Equal(100000, ((PlistValue<int>)read["$version"]).GetValue());
+			Assert.Equal(uuid, ((PlistData)KeyedArchive.Follow(read, "sessionUUID")).GetBytes());
+			Assert.Equal("Grüße, a longer text", ((PlistValue<string>)KeyedArchive.Follow(read, "documentState", "contextBeforeInput")).GetValue());
+			Assert.Equal(70000, ((PlistValue<int>)KeyedArchive.Follow(read, "count")).GetValue());
 			var classes = (PlistArray)KeyedArchive.Follow(read, "documentState", "$class", "$classes");
-			Assert.Equal(new[] { "RTIDocumentState", "NSObject" }, classes.Select(node => ((PlistValue<string>)node).R()));
+			Assert.Equal(new[] { "RTIDocumentState", "NSObject" }, classes.Select(node => ((PlistValue<string>)node).GetValue()));
 			Assert.IsType<PlistUid>(((PlistDictionary)KeyedArchive.Follow(read, "documentState"))["$class"]);
 			Assert.Null(KeyedArchive.Follow(read, "documentState", "markedText"));
 		}

@@ -125,9 +125,9 @@ namespace AppleTv
 			lock (sync)
 			{
 				if (assert != null)
-					settings.Text = assert.R();
+					settings.Text = assert.GetValue();
 				if (insert != null)
-					settings.Text += insert.R();
+					settings.Text += insert.GetValue();
 				print("Text: '" + settings.Text + "'");
 			}
 		}

@@ -131,7 +131,7 @@ namespace telbetia
 					var simple = (SimpleValue)size;
 					switch (simple) {
 					case SimpleValue.Null:
-						node = new v();
+						node = new PlistNull();
 						break;
 					case SimpleValue.False:
 					case SimpleValue.True:
@@ -152,7 +152,7 @@ namespace telbetia
 						var key = ReadObject(data, trailer, keyIndex) as PlistValue<string>;
 						var valueIndex = ReadBigEndian(data, dictStart + (i + size) * trailer.ObjectRefSize, trailer.ObjectRefSize);
 						var value = ReadObject(data, trailer, valueIndex);
-						((PlistDictionary)node)[key.R()] = value;
+						((PlistDictionary)node)[key.GetValue()] = value;
 					}
 					break;
 				case MarkerType.StringA:
@@ -308,7 +308,7 @@ namespace telbetia
 				if (node is PlistDictionary)
 				{
 					var dict = node as PlistDictionary;
-					var keys = dict.fy();
+					var keys = dict.GetKeys();
 					foreach (string key in keys)
 					{
 						CollectObjects(refs, new PlistValue<string>(key));
@@ -358,12 +358,12 @@ namespace telbetia
 			if (node is PlistDictionary)
 			{
 				var dict = (PlistDictionary)node;
-				int count = dict.f();
+				int count = dict.GetCount();
 				stream.WriteByte((byte)(0xD0 + (count < 15 ? count : 15)));
 				if (count >= 0xF)
 					WriteObject(stream, refs, new PlistValue<int>(count), refSize);
 
-				var keys = dict.fy();
+				var keys = dict.GetKeys();
 				foreach (string key in keys)
 				{
 					int keyIndex = IndexOf(refs, new PlistValue<string>(key));
@@ -394,7 +394,7 @@ namespace telbetia
 			}
 			if (node is PlistValue<string>)
 			{
-				string value = ((PlistValue<string>) node).R();
+				string value = ((PlistValue<string>) node).GetValue();
 				System.Text.Encoding encoding = System.Text.Encoding.ASCII;
 				MarkerType marker = MarkerType.StringA;
 				string str = value;
@@ -416,7 +416,7 @@ namespace telbetia
 			}
 			if (node is PlistValue<int>)
 			{
-				int value = ((PlistValue<int>) node).R();
+				int value = ((PlistValue<int>) node).GetValue();
 				int exponent = GetIntSizeExponent(value);
 				int length = 1 << exponent;
 				stream.WriteByte((byte) (0x10 + exponent));
@@ -425,14 +425,14 @@ namespace telbetia
 			}
 			if (node is PlistUid)
 			{
-				byte[] uidBytes = ((PlistData) ((PlistUid) node)).f();
+				byte[] uidBytes = ((PlistUid) node).GetBytes();
 				stream.WriteByte((byte) (0x80 + (uidBytes.Length - 1)));
 				stream.Write(uidBytes, 0, uidBytes.Length);
 				return;
 			}
 			if (node is PlistData)
 			{
-				byte[] bytes = ((PlistData) node).f();
+				byte[] bytes = ((PlistData) node).GetBytes();
 				int length = bytes.Length;
 				stream.WriteByte((byte) (0x40 + ((length < 15) ? length : 15)));
 				if (length >= 0xF)

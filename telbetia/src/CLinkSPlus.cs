@@ -373,8 +373,8 @@ namespace Zenvatix.SimplSharp.CompanionLink
 				PropertyList archive = BinaryPlist.ReadPlist((byte[])data);
 				PlistData uuid = KeyedArchive.Follow(archive, "sessionUUID") as PlistData;
 				PlistValue<string> before = KeyedArchive.Follow(archive, "documentState", "docSt", "contextBeforeInput") as PlistValue<string>;
-				session = uuid != null ? uuid.f() : null;
-				text = before != null ? before.R() : "";
+				session = uuid != null ? uuid.GetBytes() : null;
+				text = before != null ? before.GetValue() : "";
 			}
 			textSession = session;
 			GetCurrentText = text;

@@ -60,7 +60,7 @@ namespace telbetia
 			if (uid == null)
 				return node;
 			long index = 0;
-			foreach (byte b in uid.f())
+			foreach (byte b in uid.GetBytes())
 				index = (index << 8) | b;
 			return index < objects.GetCount() ? objects[(int)index] : null;
 		}

@@ -8,7 +8,7 @@ namespace telbetia
 {
 	internal sealed class PlistArray : PlistNode, IEnumerable<PlistNode>
 	{
-		protected System.Collections.Generic.List<PlistNode> items = new System.Collections.Generic.List<PlistNode>();
+		private List<PlistNode> items = new List<PlistNode>();
 		public PlistArray() { }
 		public int GetCount() { return items.Count; }
 		public PlistNode this[int index]
@@ -40,7 +40,7 @@ namespace telbetia
 		public override string DumpTree(int indent)
 		{
 			var builder = new StringBuilder();
-			var index = 0x0;
+			var index = 0;
 			foreach (PlistNode node in items) 
 			{
 				if ((node is PlistArray) || (node is PlistDictionary))

@@ -27,9 +27,9 @@ namespace telbetia
 		}
 
 		// Keys in insertion order.
-		public IEnumerable<string> fy() { return items.Keys; }
+		public IEnumerable<string> GetKeys() { return items.Keys; }
 
-		public int f() { return items.Count; }
+		public int GetCount() { return items.Count; }
 
 		public override string DumpTree(int indent)
 		{
@@ -51,7 +51,7 @@ namespace telbetia
 		public override bool Equals(PlistNode node)
 		{
 			PlistDictionary other = node as PlistDictionary;
-			if (other == null || other.f() != f())
+			if (other == null || other.GetCount() != GetCount())
 				return false;
 			foreach (KeyValuePair<string, PlistNode> item in items)
 			{
@@ -69,7 +69,7 @@ namespace telbetia
 
 		public PlistValue(T value) { this.value = value; }
 
-		public T R() { return value; }
+		public T GetValue() { return value; }
 
 		public override string ToString() { return Convert.ToString(value); }
 
@@ -90,7 +90,7 @@ namespace telbetia
 			Array.Copy(data, offset, bytes, 0, length);
 		}
 
-		public byte[] f() { return bytes; }
+		public byte[] GetBytes() { return bytes; }
 
 		public override string ToString() { return BitConverter.ToString(bytes); }
 
@@ -109,9 +109,9 @@ namespace telbetia
 	}
 
 	// The plist null.
-	internal sealed class v : PlistNode
+	internal sealed class PlistNull : PlistNode
 	{
-		public override bool Equals(PlistNode node) { return node is v; }
+		public override bool Equals(PlistNode node) { return node is PlistNull; }
 	}
 
 	internal sealed class PlistNodeEnumerator : IEnumerator<PlistNode>
