@@ -111,7 +111,7 @@ namespace CompanionLink.Tests
 			Assert.Equal(Convert.FromHexString("3D4017C3E843895A92B70AA74D1B7EBC9C982CCF2EC4968CC0CD55F12AF4660C"), publicKey);
 			Assert.Equal(Convert.FromHexString(
 				"92A009A9F0D4CAB8720E820B5F642540A2B27B5416503F8FB3762223EBDB69DA085AC1E43E15996E458F3613D0F11D8C387B2EAEB4302AEEB00D291612BB0C00"),
-				CurveKeys.ComputeSharedSecret(new byte[] { 0x72 }, seed.Concat(publicKey).ToArray()));
+				CurveKeys.Sign(new byte[] { 0x72 }, seed.Concat(publicKey).ToArray()));
 		}
 	}
 }

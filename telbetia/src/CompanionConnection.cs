@@ -63,7 +63,7 @@ namespace telbetia
 		public static byte[] SealIdentity(byte[] key, string label, byte[] seed, byte[] id, byte[] ownKey, byte[] peerKey)
 		{
 			byte[] signingKey = ByteArrayHelper.Concat(seed, CurveKeys.ComputePublicKey(seed));
-			byte[] signature = CurveKeys.ComputeSharedSecret(ByteArrayHelper.Concat(ByteArrayHelper.Concat(ownKey, id), peerKey), signingKey);
+			byte[] signature = CurveKeys.Sign(ByteArrayHelper.Concat(ByteArrayHelper.Concat(ownKey, id), peerKey), signingKey);
 			return AeadCipher.Seal(key, null, Tlv8.Encode((Tlv8.Identifier, id), (Tlv8.Signature, signature)), Nonce(label));
 		}
 

@@ -7,20 +7,20 @@ namespace telbetia
 	internal static class CurveKeys
 	{
 		public static readonly int PublicKeyLength = 32;
-		public static readonly int SharedSecretLength = 64;
+		public static readonly int SignatureLength = 64;
 		public static readonly int PrivateKeyLength = 64;
 		public static readonly int SeedLength = 32;
 		public static readonly int HashLength = 32;
 
-		public static byte[] ComputeSharedSecret(byte[] data, byte[] privateKey)
+		public static byte[] Sign(byte[] message, byte[] privateKey)
 		{
-			var secret = new byte[SharedSecretLength];
+			var signature = new byte[SignatureLength];
 
 			if (privateKey.Length != PrivateKeyLength) throw new ArgumentException("Private key is not of correct length");
 
-			CurveMath.f(secret, 0, data, 0, data.Length, privateKey, 0);
+			CurveMath.Sign(signature, 0, message, 0, message.Length, privateKey, 0);
 
-			return secret;
+			return signature;
 		}
 
 		public static byte[] ComputePublicKey(byte[] seed)
@@ -29,7 +29,7 @@ namespace telbetia
 
 			var privateKey = new byte[PrivateKeyLength];
 
-			CurveMath.f(publicKey, 0, privateKey, 0, seed, 0);
+			CurveMath.GenerateKeyPair(publicKey, 0, privateKey, 0, seed, 0);
 
 			return publicKey;
 		}

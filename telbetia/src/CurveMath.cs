@@ -8,13 +8,13 @@ namespace telbetia
 	internal static class CurveMath
 	{
 		// Writes the signature of the message under the key.
-		public static void f(byte[] sig, int sigOff, byte[] msg, int msgOff, int msgLen, byte[] key, int keyOff)
+		public static void Sign(byte[] sig, int sigOff, byte[] msg, int msgOff, int msgLen, byte[] key, int keyOff)
 		{
 			Ed25519.Sign(key, keyOff, key, keyOff + Ed25519.SecretKeySize, msg, msgOff, msgLen, sig, sigOff);
 		}
 
 		// Makes the key pair of the seed: the public key, and the 64-byte key.
-		public static void f(byte[] publicKey, int publicKeyOff, byte[] key, int keyOff, byte[] seed, int seedOff)
+		public static void GenerateKeyPair(byte[] publicKey, int publicKeyOff, byte[] key, int keyOff, byte[] seed, int seedOff)
 		{
 			Ed25519.GeneratePublicKey(seed, seedOff, publicKey, publicKeyOff);
 			System.Array.Copy(seed, seedOff, key, keyOff, Ed25519.SecretKeySize);
