@@ -20,7 +20,7 @@ namespace telbetia
         public static byte[] Seal(byte[] key, byte[] additionalData, byte[] plaintext, byte[] nonce)
         {
             byte[] AAD;
-            uint[] x = { 0x61707865, 0x3320646e, 0x79622d32, 0x6b206574 };
+            uint[] constants = { 0x61707865, 0x3320646e, 0x79622d32, 0x6b206574 };
             uint initialCounter = 1;
 
             byte[] padding0 = new byte[] { 0, 0, 0, 0 };
@@ -37,7 +37,7 @@ namespace telbetia
                 AAD = PadToBlock(additionalData);
             }
 
-            uint[] state = ChaCha20Core.CreateState(key, nonce, x);
+            uint[] state = ChaCha20Core.CreateState(key, nonce, constants);
             byte[] poly1305Key = ChaChaBlock(state);
             byte[] encrypted = ChaCha20Core.Encrypt(state, initialCounter, plaintext, plaintext.Length);
             AAD = ByteArrayHelper.Concat(AAD, PadToBlock(encrypted));
@@ -62,7 +62,7 @@ namespace telbetia
         public static byte[] Open(byte[] key, byte[] additionalData, byte[] ciphertext, byte[] nonce)
         {
             // Crude MAC validation
-            uint[] x = { 0x61707865, 0x3320646e, 0x79622d32, 0x6b206574 };
+            uint[] constants = { 0x61707865, 0x3320646e, 0x79622d32, 0x6b206574 };
 
             byte[] AAD;
             byte[] padding0 = new byte[] { 0, 0, 0, 0 };
@@ -77,13 +77,13 @@ namespace telbetia
                 AAD = PadToBlock(additionalData);
             }
 
-            byte[] encryptedMAC = ByteArrayHelper.Slice(ciphertext, 0, ciphertext.Length - 16);
+            byte[] encrypted = ByteArrayHelper.Slice(ciphertext, 0, ciphertext.Length - 16);
             byte[] MAC = ByteArrayHelper.Slice(ciphertext, ciphertext.Length - 16, 16);
-            uint[] state = ChaCha20Core.CreateState(key, nonce, x);
+            uint[] state = ChaCha20Core.CreateState(key, nonce, constants);
             byte[] poly1305Key = ChaChaBlock(state);
-            AAD = ByteArrayHelper.Concat(AAD, PadToBlock(encryptedMAC));
+            AAD = ByteArrayHelper.Concat(AAD, PadToBlock(encrypted));
             byte[] AADlenLSB = ByteArrayHelper.Concat(BitConverter.GetBytes(additionalData.Length), padding0);
-            byte[] ctlenLSB = ByteArrayHelper.Concat(BitConverter.GetBytes(encryptedMAC.Length), padding0);
+            byte[] ctlenLSB = ByteArrayHelper.Concat(BitConverter.GetBytes(encrypted.Length), padding0);
             AAD = ByteArrayHelper.Concat(AAD, AADlenLSB);
             AAD = ByteArrayHelper.Concat(AAD, ctlenLSB);
             byte[] calculatedMAC = Poly1305Tag(AAD, poly1305Key);
@@ -97,7 +97,7 @@ namespace telbetia
             if (difference != 0)
                 throw new ArgumentException("The Poly1305 MAC is incorrect");
 
-            return ChaCha20Core.Encrypt(state, (uint)1, encryptedMAC, encryptedMAC.Length);
+            return ChaCha20Core.Encrypt(state, 1, encrypted, encrypted.Length);
         }
 
         /// <summary>
@@ -108,9 +108,7 @@ namespace telbetia
             byte[] output = null;
             if (input.Length == 0)
             {
-                output = new byte[0];
-                input.CopyTo(output, 0);
-                return output;
+                return new byte[0];
             }
             else if (input.Length % 16 != 0)
             {
@@ -192,13 +190,13 @@ namespace telbetia
             lowkey[8] &= 0xfc;
             lowkey[12] &= 0xfc;
 
-            byte[] lkey = ByteArrayHelper.Slice(lowkey);
-            byte[] hkey = ByteArrayHelper.Slice(highkey);
+            byte[] lkey = ByteArrayHelper.Reverse(lowkey);
+            byte[] hkey = ByteArrayHelper.Reverse(highkey);
 
-            Poly1305Number highKeyClass = new Poly1305Number(hkey);
-            Poly1305Number lowKeyClass = new Poly1305Number(lkey);
-            // Copy data into this so we don't alter in place
-            byte[] thedata = ByteArrayHelper.Slice(data);
+            Poly1305Number highKeyNumber = new Poly1305Number(hkey);
+            Poly1305Number lowKeyNumber = new Poly1305Number(lkey);
+            // Reverse a copy of the data so we don't alter it in place
+            byte[] thedata = ByteArrayHelper.Reverse(data);
             Poly1305Number hmask = Poly1305Number.Pow((Poly1305Number)2, (Poly1305Number)130) - (Poly1305Number)5;
             int count = (thedata.Length + 15) / 16;
             for (int i = 0; i < count; i++)
@@ -209,9 +207,9 @@ namespace telbetia
                     byte[] hiBit = new byte[block.Length + 1];
                     hiBit[0] = 1;
                     Array.Copy(block, 0, hiBit, 1, block.Length);
-                    Poly1305Number bclass = new Poly1305Number(hiBit);
-                    accumulator += bclass;
-                    accumulator = (accumulator * lowKeyClass) % hmask;
+                    Poly1305Number blockNumber = new Poly1305Number(hiBit);
+                    accumulator += blockNumber;
+                    accumulator = (accumulator * lowKeyNumber) % hmask;
                 }
                 else
                 {
@@ -220,9 +218,9 @@ namespace telbetia
                     byte[] hiBit = new byte[block.Length + 1];
                     hiBit[0] = 1;
                     Array.Copy(block, 0, hiBit, 1, block.Length);
-                    Poly1305Number bclass = new Poly1305Number(hiBit);
-                    accumulator += bclass;
-                    accumulator = (accumulator * lowKeyClass) % hmask;
+                    Poly1305Number blockNumber = new Poly1305Number(hiBit);
+                    accumulator += blockNumber;
+                    accumulator = (accumulator * lowKeyNumber) % hmask;
                 }
                 if (i < count - 1)
                 {
@@ -230,11 +228,8 @@ namespace telbetia
                 }
             }
 
-            accumulator += highKeyClass;
-            byte[] g = accumulator.ToByteArray(16);
-            byte[] g1 = ByteArrayHelper.Slice(g);
-
-            return g1;
+            accumulator += highKeyNumber;
+            return ByteArrayHelper.Reverse(accumulator.ToByteArray(16));
         }
     }
 }

@@ -21,7 +21,7 @@ namespace telbetia
 		}
 
 		// A reversed copy, turning little-endian bytes into big-endian ones and back.
-		public static byte[] Slice(byte[] data)
+		public static byte[] Reverse(byte[] data)
 		{
 			var result = (byte[])data.Clone();
 			Array.Reverse(result);
