@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Crestron.SimplSharp;
 using Crestron.SimplSharp.CrestronIO;
 
@@ -242,7 +243,7 @@ namespace telbetia
 			{
 				stream.Write(Header, 0, Header.Length);
 
-				var refs = new System.Collections.Generic.List<ObjectRef>();
+				var refs = new List<ObjectRef>();
 				CollectObjects(refs, plist.GetRoot());
 
 				int refSize = BytesNeeded(refs.Count);
@@ -299,7 +300,7 @@ namespace telbetia
 			return 0;
 		}
 
-		private static void CollectObjects(System.Collections.Generic.List<ObjectRef> refs, PlistNode node)
+		private static void CollectObjects(List<ObjectRef> refs, PlistNode node)
 		{
 			int index = IndexOf(refs, node);
 			if (index == -1)
@@ -330,7 +331,7 @@ namespace telbetia
 			}
 		}
 
-		private static int IndexOf(System.Collections.Generic.List<ObjectRef> refs, PlistNode node)
+		private static int IndexOf(List<ObjectRef> refs, PlistNode node)
 		{
 			int index = 0;
 			foreach (ObjectRef entry in refs)
@@ -344,7 +345,7 @@ namespace telbetia
 			return -1;
 		}
 
-		private static void WriteObjects(MemoryStream stream, System.Collections.Generic.List<ObjectRef> refs, int refSize)
+		private static void WriteObjects(MemoryStream stream, List<ObjectRef> refs, int refSize)
 		{
 			foreach (ObjectRef entry in refs)
 			{
@@ -353,7 +354,7 @@ namespace telbetia
 			}
 		}
 
-		private static void WriteObject(MemoryStream stream, System.Collections.Generic.List<ObjectRef> refs, PlistNode node, int refSize)
+		private static void WriteObject(MemoryStream stream, List<ObjectRef> refs, PlistNode node, int refSize)
 		{
 			if (node is PlistDictionary)
 			{
@@ -397,9 +398,8 @@ namespace telbetia
 				string value = ((PlistValue<string>) node).GetValue();
 				System.Text.Encoding encoding = System.Text.Encoding.ASCII;
 				MarkerType marker = MarkerType.StringA;
-				string str = value;
-				for (int l = 0; l < str.Length; l++) {
-					char c = str[l];
+				for (int l = 0; l < value.Length; l++) {
+					char c = value[l];
 					if (c > 127) {
 				        encoding = System.Text.Encoding.BigEndianUnicode;
 				        marker = MarkerType.StringU;
@@ -451,7 +451,7 @@ namespace telbetia
 			}
 		}
 
-		private static void WriteOffsetTable(MemoryStream stream, System.Collections.Generic.List<ObjectRef> refs, int offsetSize)
+		private static void WriteOffsetTable(MemoryStream stream, List<ObjectRef> refs, int offsetSize)
 		{
 			foreach (ObjectRef entry in refs)
 			{

@@ -106,7 +106,7 @@ namespace telbetia
 				}
 			}
 		}
-		#endregion Class Methods
+		#endregion Methods
 
 		#region CLHeader static helpers
 		// Create Companion Link Header

@@ -22,7 +22,6 @@ namespace telbetia
 		public PlistDictionary GetRoot() { return root; }
 		#endregion properties
 
-		// [someIndex]
 		public PlistNode this[string key]
 		{
 			get { return root[key]; }
